@@ -15,6 +15,7 @@ public class Scene
     public Rigidbody Driven;
     public Camera Camera;
     public WheelCollider[] Wheels = new WheelCollider[0];
+    public GameObject[] WheelMeshes;
     public GameObject VictoryScreen;
     public Text TimerText;
     public AudioSource Engine;
@@ -29,21 +30,21 @@ public class Scene
         scene.Driven = scene.Buggy.AddComponent<Rigidbody>();
         Child("center_of_mass", scene.Buggy).transform.localPosition = new Vector3(0, -0.5f, 0);
         scene.Wheels = new WheelCollider[4];
-        GameObject[] meshes = new GameObject[4];
+        scene.WheelMeshes = new GameObject[4];
         // Front left, front right, rear left, rear right, as the Wheel enum orders them.
         for(int i = 0; i < 4; ++i)
         {
             Vector3 position = new Vector3((i % 2 == 0) ? -1f : 1f, 0, (i < 2) ? 1.5f : -1.5f);
             scene.Wheels[i] = Child("WheelCollider" + i, scene.Buggy).AddComponent<WheelCollider>();
             scene.Wheels[i].transform.localPosition = position;
-            meshes[i] = Child("WheelMesh" + i, scene.Buggy);
+            scene.WheelMeshes[i] = Child("WheelMesh" + i, scene.Buggy);
         }
         scene.VictoryScreen = new GameObject("VictoryScreen");
         scene.VictoryScreen.SetActive(false);
         scene.TimerText = Child("TimerText", scene.VictoryScreen).AddComponent<Text>();
         scene.Engine = scene.Buggy.AddComponent<AudioSource>();
         AnimationCurve torqueCurve = new AnimationCurve(new Keyframe(0f, 0.5f), new Keyframe(0.6f, 1f), new Keyframe(1.1f, 0.6f));
-        scene.Buggy.AddComponent<DuneBuggy>(new { EngineTorqueCurve = torqueCurve, WheelObjects = meshes, WheelColliders = scene.Wheels,
+        scene.Buggy.AddComponent<DuneBuggy>(new { EngineTorqueCurve = torqueCurve, WheelObjects = scene.WheelMeshes, WheelColliders = scene.Wheels,
             mVictoryScreen = scene.VictoryScreen, mTimerText = scene.TimerText, AudioCarEngine = scene.Engine });
         return scene.Finish(false);
     }
