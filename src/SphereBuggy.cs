@@ -104,10 +104,10 @@ public class SphereBuggy : ResetableObject
         // Steering turns the body at up to 90 degrees per second regardless of speed.
         transform.Rotate(Vector3.up, steerInput * 90f * Time.fixedDeltaTime, Space.World);
 
-        // Torque about the body's right axis rolls the sphere forward; brake torque is applied in
-        // the opposite sense, so braking also pushes backwards when stopped.
+        // Torque about the body's right axis rolls the sphere forward; brake torque works against
+        // the direction of drive (forwards in reverse), so braking also pushes when stopped.
         SphereRigidbody.AddTorque(transform.right * throttleInput * motorTorque);
-        SphereRigidbody.AddTorque(transform.right * brakeInput * -MaximumBrakeTorque);
+        SphereRigidbody.AddTorque(transform.right * brakeInput * (mIsReversing ? MaximumBrakeTorque : -MaximumBrakeTorque));
 
         // The body follows the sphere after torque is applied; its own rotation only sets the
         // heading.

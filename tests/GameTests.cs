@@ -235,6 +235,9 @@ public class GameTests : IDisposable
         // Brake alone near standstill reverses: half of 3.8 x 1000 at speed 0.4.
         scene.Frame("speed=0.4");
         Near(right * -1900f, scene.Driven.torque);
+        // Throttle while reversing brakes against the reverse.
+        scene.Frame("Windows_Keyboard_Brake=0 Windows_Keyboard_Throttle=1 speed=-3");
+        Near(right * 2000f, scene.Driven.torque);
     }
 
     [Fact]
