@@ -94,7 +94,6 @@ public class DuneBuggy : ResetablePhysicsObject
         }
         driveWheelRPMAverage /= DriveWheels.Length;
 
-        float speed = mRigidBody.velocity.magnitude;
         return driveWheelRPMAverage * mGearRatios[5] * gearRatio;
     }
     void FixedUpdate()

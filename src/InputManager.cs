@@ -70,8 +70,6 @@ public class InputManager : MonoBehaviour
     {
         if(forceCheck || !mHasUpdatedControllerThisFrame)
         {
-            bool prevKeyboard = mIsKeyboard;
-
             // Keyboard wins when both devices change in the same check.
             if(IsKeyboardBeingUsed())
             {
