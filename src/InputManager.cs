@@ -44,7 +44,7 @@ public class InputManager : MonoBehaviour
     static readonly string[] kInputButtons = { "Reset", "Submit", "Cancel", "Pause"};
     static readonly string[] kInputAxis = { "Horizontal", "Vertical", "Throttle", "Brake"};
 
-    // Start is called before the first frame update
+    // Awake runs before any Start, so the instance is set before other scripts query input.
     void Awake()
     {
         instance = this;
@@ -107,9 +107,9 @@ public class InputManager : MonoBehaviour
         }
 
         // Mouse movement of more than 4 pixels since the last check counts as keyboard use.
-        Vector3 newMousePosition = Input.mousePosition - mMousePosition;
+        Vector3 mouseMovement = Input.mousePosition - mMousePosition;
         mMousePosition = Input.mousePosition;
-        if(newMousePosition.magnitude > 4f)
+        if(mouseMovement.magnitude > 4f)
         {
             return true;
         }
