@@ -109,12 +109,12 @@ public class Camera : ResetableObject
                 break;
         }
 
-        float MaxDistance = 10f;
-        // MinDistance is larger than MaxDistance: full shake within 10 units, fading linearly to
-        // none at 25, e.g. 17.5 units gives half strength.
-        float MinDistance = 25f;
+        float FullShakeDistance = 10f;
+        // Full shake within 10 units, fading linearly to none at 25, e.g. 17.5 units gives half
+        // strength.
+        float NoShakeDistance = 25f;
         float Distance = Vector3.Distance(transform.position, shakePosition);
-        float IntensityScalar = 1f - Mathf.Clamp01((Distance - MaxDistance) / (MinDistance - MaxDistance));
+        float IntensityScalar = 1f - Mathf.Clamp01((Distance - FullShakeDistance) / (NoShakeDistance - FullShakeDistance));
         mCameraShake += shakeValue * MaxCameraShake * IntensityScalar;
         // Repeated shakes add up but never exceed 0.4.
         mCameraShake = Mathf.Clamp(mCameraShake, 0f, MaxCameraShake);
